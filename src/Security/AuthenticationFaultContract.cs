@@ -1,0 +1,6 @@
+namespace Fenrario.Trinity.Server.Common.Security
+{
+  public class AuthenticationFaultContract
+  {
+  }
+}
