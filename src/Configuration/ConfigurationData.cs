@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
-using Fenrario.Trinity.Common.Configuration.DatabaseConnections;
+using static Fenrario.Trinity.Common.Configuration.DatabaseConnections;
 using Fenrario.Trinity.Common.Utilities;
 using Fenrario.Trinity.Server.Common.Data;
 

@@ -1,6 +1,6 @@
 using System.Data;
 using System.Data.SqlClient;
-using Fenrario.Trinity.Common.Configuration.DatabaseConnections;
+using static Fenrario.Trinity.Common.Configuration.DatabaseConnections;
 
 namespace Fenrario.Trinity.Server.Common.Data
 {

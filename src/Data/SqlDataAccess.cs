@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using Fenrario.Trinity.Common.Configuration;
-using Fenrario.Trinity.Common.Configuration.DatabaseConnections;
+using static Fenrario.Trinity.Common.Configuration.DatabaseConnections;
 
 namespace Fenrario.Trinity.Server.Common.Data
 {
