@@ -9,6 +9,13 @@ namespace Fenrario.Trinity.Common.Configuration
     public static class ConfigurationManager
     {
         /// <summary>
+        /// The app's connection strings, read at first use: once a web request exists, Mono reads
+        /// config sections for the request's path instead of the app.
+        /// </summary>
+        private static readonly ConnectionStringSettingsCollection ConnectionStrings =
+            System.Configuration.ConfigurationManager.ConnectionStrings;
+
+        /// <summary>
         /// The provider that CurrentConfiguration reads; set by the program at start.
         /// </summary>
         public static BaseConfigurationProvider ConfigurationProvider { get; set; }
@@ -27,7 +34,7 @@ namespace Fenrario.Trinity.Common.Configuration
         /// </summary>
         public static string ConnectionString(DatabaseConnections.DatabaseConnectionEnum connectionKey)
         {
-            ConnectionStringSettings settings = System.Configuration.ConfigurationManager.ConnectionStrings[connectionKey.ToString()];
+            ConnectionStringSettings settings = ConnectionStrings[connectionKey.ToString()];
             return settings == null ? null : settings.ConnectionString;
         }
     }
