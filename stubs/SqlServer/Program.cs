@@ -230,23 +230,23 @@ class TdsSession
         int nameLength = r.UInt16();
         string procedure = nameLength == 0xFFFF ? "sp_" + r.UInt16() : r.Chars(nameLength);
         r.UInt16(); // option flags
-        var parameters = new List<(string Name, NpgsqlDbType Type, object Value)>();
-        while (!r.AtEnd && r.Peek() != 0x80 && r.Peek() != 0xFF)
-        {
-            string name = r.Chars(r.Byte()).TrimStart('@').ToLowerInvariant();
-            byte status = r.Byte();
-            var (type, value) = r.TypedValue();
-            if ((status & 0x02) == 0)
-            {
-                parameters.Add((name, type, value));
-            }
-        }
-
         var parts = procedure.Replace("[", "").Replace("]", "").ToLowerInvariant().Split('.');
         string schema = parts.Length > 1 ? parts[parts.Length - 2] : "dbo";
         string function = parts[parts.Length - 1];
         try
         {
+            var parameters = new List<(string Name, NpgsqlDbType Type, object Value)>();
+            while (!r.AtEnd && r.Peek() != 0x80 && r.Peek() != 0xFF)
+            {
+                string name = r.Chars(r.Byte()).TrimStart('@').ToLowerInvariant();
+                byte status = r.Byte();
+                var (type, value) = r.TypedValue();
+                if ((status & 0x02) == 0)
+                {
+                    parameters.Add((name, type, value));
+                }
+            }
+
             using var connection = dataSource.OpenConnection();
             var lookup = new NpgsqlCommand(
                 "SELECT p.prorettype::regtype::text, p.proretset FROM pg_proc p JOIN pg_namespace n ON n.oid = p.pronamespace " +
@@ -311,15 +311,17 @@ class TdsSession
                 return Concat(w.ToArray(), Done(0xFF, 0x0011, rows), ReturnStatus(0), Done(0xFE, 0, 0));
             }
         }
-        catch (PostgresException ex)
+        catch (Exception ex)
         {
+            // A user error keeps its number from 50001 up; any other error is 50000.
+            var postgres = ex as PostgresException;
             int number;
-            if (!int.TryParse(ex.SqlState, out number) || number <= 50000)
+            if (postgres == null || !int.TryParse(postgres.SqlState, out number) || number <= 50000)
             {
                 number = 50000;
             }
 
-            return Concat(Error(number, ex.MessageText, procedure), Done(0xFE, 0x0002, 0));
+            return Concat(Error(number, postgres == null ? ex.Message : postgres.MessageText, procedure), Done(0xFE, 0x0002, 0));
         }
     }
 
