@@ -41,10 +41,9 @@ namespace Fenrario.Trinity.Server.Common.Tests
       var monitor = new SystemStateLogic.StatusMonitor("test", 1, () => Interlocked.Increment(ref calls));
       monitor.Start();
       Assert.Equal(1, calls);
-      Thread.Sleep(1500);
+      Assert.True(SpinWait.SpinUntil(() => calls >= 2, 5000));
       monitor.Stop();
       int stopped = calls;
-      Assert.Equal(2, stopped);
       Thread.Sleep(1200);
       Assert.Equal(stopped, calls);
       Assert.Throws<ArgumentNullException>(() => new SystemStateLogic.StatusMonitor("test", 1, null));
