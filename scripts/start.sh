@@ -24,7 +24,7 @@ fi
 psql() { PGOPTIONS="-c client_min_messages=warning" command psql -X -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -p "$pgport" -U trinity "$@"; }
 psql -d postgres -c "DROP DATABASE IF EXISTS trinity WITH (FORCE)" -c "CREATE DATABASE trinity"
 for file in "$root/stubs/SqlServer/membership.sql" "$root/db/schema.sql" "$@"; do
-  psql -d trinity -f "$file"
+  psql -d trinity -o /dev/null -f "$file"
 done
 
 pidfile=/tmp/trinity-sqlserver.pid
