@@ -117,7 +117,7 @@ class TdsSession
     /// <summary>Sends the tokens as one tabular-result message, split into packets.</summary>
     void Send(params byte[][] tokens)
     {
-        var data = tokens.SelectMany(t => t).ToArray();
+        var data = Concat(tokens);
         int offset = 0;
         byte packetId = 1;
         do
@@ -353,7 +353,7 @@ class TdsReader
     public byte Byte() { return data[Position++]; }
     public int UInt16() { int v = BitConverter.ToUInt16(data, Position); Position += 2; return v; }
     public uint UInt32() { uint v = BitConverter.ToUInt32(data, Position); Position += 4; return v; }
-    public byte[] Bytes(int count) { var v = data.Skip(Position).Take(count).ToArray(); Position += count; return v; }
+    public byte[] Bytes(int count) { var v = data.AsSpan(Position, count).ToArray(); Position += count; return v; }
     public string Chars(int count) { return Encoding.Unicode.GetString(Bytes(count * 2)); }
 
     /// <summary>Reads TYPE_INFO and the value that follows it; null for a NULL value.</summary>
