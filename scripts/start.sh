@@ -14,8 +14,10 @@ bin=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -n 1)
 data=/tmp/trinity-postgres
 as_postgres() { runuser -u postgres -- "$@"; }
 
-if ! as_postgres "$bin/pg_ctl" -D "$data" status >/dev/null 2>&1; then
-  rm -rf "$data"
+# A data folder left by a killed server may name a live process of another, so ask the port itself.
+if ! "$bin/pg_isready" -q -h 127.0.0.1 -p "$pgport"; then
+  pkill -u postgres -f -- "-D $data" && sleep 1 || true
+  rm -rf "$data" "/tmp/.s.PGSQL.$pgport" "/tmp/.s.PGSQL.$pgport.lock"
   install -d -o postgres -g postgres "$data"
   as_postgres "$bin/initdb" -D "$data" -U trinity -A trust >/dev/null
   as_postgres "$bin/pg_ctl" -D "$data" -l "$data/log" -o "-p $pgport -k /tmp -c listen_addresses=127.0.0.1" -w start >/dev/null
@@ -28,7 +30,8 @@ for file in "$root/stubs/SqlServer/membership.sql" "$root/db/schema.sql" "$@"; d
 done
 
 pidfile=/tmp/trinity-sqlserver.pid
-[ -f "$pidfile" ] && kill "$(cat "$pidfile")" 2>/dev/null || true
+pid=$(cat "$pidfile" 2>/dev/null || true)
+grep -qs SqlServer.dll "/proc/${pid:-0}/cmdline" && kill "$pid" || true
 dotnet build "$root/stubs/SqlServer" -c Release -v q -nologo >/dev/null
 nohup dotnet "$root/stubs/SqlServer/bin/Release/net10.0/SqlServer.dll" >/tmp/trinity-sqlserver.log 2>&1 &
 echo $! > "$pidfile"
