@@ -74,6 +74,11 @@ namespace Fenrario.Trinity.Server.Common.Tests
       location.SystemEnvironments.Add("Lab", new SystemEnvironment(null, "Lab", "Lab plants", location));
       provider.UpdateSystemLocation(location);
       Assert.Contains("Lab", provider.GetSystemEnvironments(location.Id).Select(e => e.Name));
+      var newLocation = new SystemLocation(null, "tertiary.example");
+      newLocation.SystemEnvironments.Add("Pilot", new SystemEnvironment(null, "Pilot", "Pilot plants", newLocation));
+      provider.UpdateSystemLocation(newLocation);
+      var id = provider.GetSystemLocations().Single(l => l.Name == "tertiary.example").Id;
+      Assert.Equal(new[] { "Pilot" }, provider.GetSystemEnvironments(id).Select(e => e.Name));
     }
 
     [Fact]

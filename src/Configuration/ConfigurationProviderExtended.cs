@@ -59,7 +59,7 @@ namespace Fenrario.Trinity.Server.Common.Configuration
                 // The location is written before its environments so that they can refer to it.
                 // Environments are saved one call each, with no surrounding transaction, so a
                 // failure partway leaves earlier writes in place.
-                ConfigurationData.CreateUpdateSystemLocation(systemLocation.Name, systemLocation.Id);
+                systemLocation.Id = ConfigurationData.CreateUpdateSystemLocation(systemLocation.Name, systemLocation.Id);
                 // SystemEnvironments must not be null here or the loop throws
                 // NullReferenceException.
                 foreach (SystemEnvironment systemEnvironment in systemLocation.SystemEnvironments.Values)
