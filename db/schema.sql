@@ -533,13 +533,13 @@ RETURNS SETOF dbo.SoftwareRevision LANGUAGE sql AS $$
     AND PlantUnitID = $2 ORDER BY Installed DESC
 $$;
 
--- The unit's type properties; no row for a unit whose type has no availability allocation list.
+-- The unit's type properties; a null list id for a unit whose type has no availability allocation list.
 CREATE FUNCTION dbo.GetTurbinePropertiesForPlantUnitExplorer(plantUnitID integer DEFAULT NULL)
 RETURNS TABLE (PlantUnitID integer, PlantUnitTypeName text, PlantUnitFamily text, AvailabilityAllocationListID integer)
 LANGUAGE sql AS $$
   SELECT u.PlantUnitID, t.PlantUnitTypeName, t.PlantUnitFamily, t.AvailabilityAllocationListID
   FROM dbo.PlantUnit u JOIN dbo.PlantUnitType t ON t.PlantUnitTypeID = u.PlantUnitTypeID
-  WHERE u.PlantUnitID = $1 AND t.AvailabilityAllocationListID IS NOT NULL
+  WHERE u.PlantUnitID = $1
 $$;
 
 -- The event codes of the list, warnings left out unless asked for.

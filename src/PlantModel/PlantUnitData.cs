@@ -162,9 +162,8 @@ namespace Fenrario.Trinity.Server.Common.PlantModel
                 {
                     // Only the first row is used; any further rows for the same unit are ignored.
                     var tmpAvailabilityAllocationListId = dt.Rows[0]["AvailabilityAllocationListID"];
-                    // This only guards against a missing value; a database NULL comes back as
-                    // DBNull, which is not null and reaches the conversion below.
-                    if (tmpAvailabilityAllocationListId != null)
+                    // A unit whose type has no allocation list gives DBNull and ends here too.
+                    if (tmpAvailabilityAllocationListId != null && tmpAvailabilityAllocationListId != DBNull.Value)
                     {
                         int intAvailabilityAllocationListd = Convert.ToInt32(tmpAvailabilityAllocationListId);
                         // Warnings are always left out and the software revision is never set by
