@@ -457,7 +457,7 @@ RETURNS TABLE (PlantMapID integer, LatitudeTop numeric, LatitudeBottom numeric, 
 LANGUAGE sql AS $$
   SELECT m.PlantMapID, m.LatitudeTop, m.LatitudeBottom, m.LongitudeLeft, m.LongitudeRight,
     f.FileGUID, f.FileName, f.FileDirectory, f.FileSize, f.FileImported
-  FROM dbo.PlantMap m JOIN dbo.FileStore f ON f.FileGUID = m.ImageFileGUID
+  FROM dbo.PlantMap m LEFT JOIN dbo.FileStore f ON f.FileGUID = m.ImageFileGUID
   WHERE m.PlantID IN (SELECT PlantID FROM dbo.GetPlantList($1)) AND m.PlantID = $2
   ORDER BY m.PlantMapID LIMIT 1
 $$;

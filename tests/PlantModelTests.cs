@@ -48,6 +48,10 @@ namespace Fenrario.Trinity.Server.Common.Tests
       saved.Top = 49;
       Assert.Equal(id, PlantLogic.SavePlantMapInfo(TestHost.Bob, saved).Id);
       Assert.Equal(49, PlantLogic.GetPlantMapInfo(TestHost.Bob, 2).Top);
+
+      saved.FileDescriptor = null;
+      PlantLogic.SavePlantMapInfo(TestHost.Bob, saved);
+      Assert.Equal(Guid.Empty, PlantLogic.GetPlantMapInfo(TestHost.Bob, 2).FileDescriptor.Guid);
     }
 
     [Fact]

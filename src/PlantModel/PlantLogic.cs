@@ -28,12 +28,13 @@ namespace Fenrario.Trinity.Server.Common.PlantModel
         double longitudeLeft = (double)(decimal)returnRow["LongitudeLeft"];
         double latidudeBottom = (double)(decimal)returnRow["LatitudeBottom"];
         double longitudeRight = (double)(decimal)returnRow["LongitudeRight"];
-        Guid imageFileGUID = (Guid)returnRow["ImageFileGUID"];
-        string fileName = GetFullImageFileName((string)returnRow["ImageFileName"], (string)returnRow["ImageFileDirectory"]);
+        // A map saved without an image has null file columns: an empty Guid, as SavePlantMapInfo sends it.
+        Guid imageFileGUID = returnRow["ImageFileGUID"] as Guid? ?? Guid.Empty;
+        string fileName = GetFullImageFileName(returnRow["ImageFileName"] as string, returnRow["ImageFileDirectory"] as string);
         long fileSize;
         if (!long.TryParse(returnRow["ImageFileSize"].ToString(), out fileSize))
           fileSize = 0;
-        DateTime fileTimestamp = (DateTime)returnRow["ImageFileImported"];
+        DateTime fileTimestamp = returnRow["ImageFileImported"] as DateTime? ?? DateTime.MinValue;
 
         FileDescriptor fileDescriptor = new FileDescriptor(imageFileGUID, fileName, fileTimestamp, fileSize);
         result = new PlantMapInfo(rowID, plantId, latitudeTop, longitudeLeft, latidudeBottom, longitudeRight, fileDescriptor);
