@@ -176,13 +176,13 @@ RETURNS TABLE (AppDomainID integer) LANGUAGE sql AS $$
 $$;
 
 -- The settings of the app domain and of the global ones (of all app domains for a null id), only
--- those of public app domains when asked.
+-- those of public app domains when asked; the global ones first.
 CREATE FUNCTION cfg.GetSettings(configurationID integer DEFAULT NULL, appDomainID integer DEFAULT NULL,
   onlyIncludePublic boolean DEFAULT false)
 RETURNS SETOF cfg.Setting LANGUAGE sql AS $$
   SELECT s.* FROM cfg.Setting s JOIN cfg.AppDomain a ON a.AppDomainID = s.AppDomainID
   WHERE s.ConfigurationID = $1 AND ($2 IS NULL OR a.AppDomainID = $2 OR a.IsGlobal) AND (a.IsPublic OR NOT $3)
-  ORDER BY s.SettingID
+  ORDER BY a.IsGlobal DESC, s.SettingID
 $$;
 
 -- The setting of the key for the app domain, else a global one, in the configuration or, for a

@@ -25,7 +25,9 @@ namespace Fenrario.Trinity.Server.Common.Tests
     [Fact]
     public void SettingsAreThoseOfTheAppDomainAndTheGlobalOnesAndOnlyPublicWhenAsked()
     {
-      Assert.Equal(new[] { "SiteName", "Timeout" }, provider.GetConfiguration(1, "Trinity.Service").Settings.Keys.OrderBy(k => k));
+      var service = provider.GetConfiguration(1, "Trinity.Service").Settings;
+      Assert.Equal(new[] { "SiteName", "Timeout" }, service.Keys.OrderBy(k => k));
+      Assert.Equal("North service", service["SiteName"].Value);
       Assert.Equal(new[] { "Secret", "SiteName" }, provider.GetConfiguration(1, "Trinity.Internal").Settings.Keys.OrderBy(k => k));
       Assert.DoesNotContain("Secret", provider.GetDefaultConfiguration("Trinity.Internal", null, true).Settings.Keys);
       Assert.DoesNotContain("Secret", provider.GetConfigurations(1, true).Single().Settings.Keys);

@@ -6,8 +6,9 @@ INSERT INTO cfg.Configuration VALUES (1, 'Main', '1.0', 'Production configuratio
   (2, 'Trial', '0.9', 'Test configuration', true, 2);
 INSERT INTO cfg.AppDomain VALUES (1, 'Service', 'Trinity.Service', 'The service', false, true),
   (2, 'Shared', 'Trinity.Shared', 'Shared by all', true, true), (3, 'Internal', 'Trinity.Internal', 'Not public', false, false);
-INSERT INTO cfg.Setting VALUES (1, 'Timeout', '30', 'Seconds', 2, 2, 1, 1), (2, 'SiteName', 'North', 'Shown name', 1, 1, 1, 2),
-  (3, 'Secret', 'hidden', 'Internal key', 3, 3, 1, 3), (4, 'Timeout', '5', 'Seconds', 2, 2, 2, 1);
+INSERT INTO cfg.Setting VALUES (1, 'Timeout', '30', 'Seconds', 2, 2, 1, 1), (2, 'SiteName', 'North service', 'Shown name', 1, 1, 1, 1),
+  (3, 'Secret', 'hidden', 'Internal key', 3, 3, 1, 3), (4, 'Timeout', '5', 'Seconds', 2, 2, 2, 1),
+  (5, 'SiteName', 'North', 'Shown name', 1, 1, 1, 2);
 SELECT setval('cfg.systemlocation_systemlocationid_seq', 10), setval('cfg.systemenvironment_systemenvironmentid_seq', 10),
   setval('cfg.configuration_configurationid_seq', 10), setval('cfg.appdomain_appdomainid_seq', 10),
   setval('cfg.setting_settingid_seq', 10);

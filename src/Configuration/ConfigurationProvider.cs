@@ -100,10 +100,10 @@ namespace Fenrario.Trinity.Server.Common.Configuration
                 foreach (DataRow row in settingsDataTable.Rows)
                 {
                     Setting setting = DoGetSettingFromDataRow(row);
-                    // Dictionary.Add throws ArgumentException on a duplicate key, so two rows with
-                    // the same Key in one result fail the whole load. A null row here would throw
+                    // A key in several app domains keeps its last row; the global ones come first,
+                    // so an app domain's own setting wins. A null row here would throw
                     // NullReferenceException on setting.Key.
-                    settings.Add(setting.Key, setting);
+                    settings[setting.Key] = setting;
                 }
             }
 
