@@ -90,6 +90,8 @@ namespace Fenrario.Trinity.Server.Common.Tests
       Assert.Equal(new[] { "Production" }, provider.GetSystemEnvironments(1).Select(e => e.Name));
       provider.UpdateSystemEnvironment(new SystemEnvironment(null, "Staging", "Before production", provider.GetDefaultLocation()));
       Assert.Contains("Staging", provider.GetSystemEnvironments().Select(e => e.Name));
+      provider.UpdateSystemEnvironment(new SystemEnvironment(null, "Sandbox", "No site", null));
+      Assert.Null(provider.GetSystemEnvironments().Single(e => e.Name == "Sandbox").SystemLocation);
     }
 
     [Fact]

@@ -150,8 +150,8 @@ namespace Fenrario.Trinity.Server.Common.Configuration
                 string systemEnvironmentName = dataRow["SystemEnvironmentName"].ToString();
                 string description = dataRow["Description"].ToString();
                 // Each environment row costs one more database round trip to load its location; a
-                // list of N environments makes N extra calls.
-                SystemLocation systemLocation = DoGetSystemLocation((int)dataRow["SystemLocationId"]);
+                // list of N environments makes N extra calls. One saved without a location has none.
+                SystemLocation systemLocation = dataRow["SystemLocationId"] is int systemLocationId ? DoGetSystemLocation(systemLocationId) : null;
                 appDomain = new SystemEnvironment(systemEnvironmentId, systemEnvironmentName, description, systemLocation);
             }
 
