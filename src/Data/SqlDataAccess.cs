@@ -276,9 +276,11 @@ namespace Fenrario.Trinity.Server.Common.Data
             using (SqlConnection sqlConnection = this.GetSqlConnection(connectionKey))
             {
                 SqlCommand cmd = new SqlCommand(procedureName) { CommandType = CommandType.StoredProcedure, CommandTimeout = commandTimeoutSeconds };
-                // There is no null check here, unlike the other methods, so a null array throws
-                // ArgumentNullException.
-                cmd.Parameters.AddRange(parameters);
+                if (parameters != null)
+                {
+                    cmd.Parameters.AddRange(parameters);
+                }
+
                 cmd.Connection = sqlConnection;
 
                 sqlConnection.Open();
@@ -332,8 +334,8 @@ namespace Fenrario.Trinity.Server.Common.Data
             }
             catch (SqlException ex)
             {
-                // If execution fails, the connection opened above is left open when the exception
-                // leaves this method.
+                // No reader owns the connection opened above, so it is closed here.
+                sqlConnection.Close();
                 if (ex.Number > 50000)
                 {
                     throw new TrinityDataAccessException(ex.Message, null, ex);
