@@ -161,9 +161,9 @@ namespace Fenrario.Trinity.Server.Common.Services
           {
             BackgroundTimer = new Timer { Interval = 1000 * LoopIntervalSeconds };
             BackgroundTimer.Elapsed += BackgroundTimerElapsed;
-            BackgroundTimer.Start();
           }
 
+          BackgroundTimer.Start();
           CallLogicHandler();
         }
         catch (Exception e)
