@@ -71,14 +71,14 @@ namespace Fenrario.Trinity.Server.Common.PlantModel
                 // The first row whose name matches wins; later duplicates are ignored.
                 foreach (DataRow dr in dt.Rows)
                 {
-                    int click;
+                    int plantUnitId;
                     // The name match is case-sensitive and ordinal; a row whose id does not parse
                     // is skipped, not treated as an error.
-                    if (dr["PlantUnitName"].ToString().Equals(plantUnitName) && int.TryParse(dr["PlantUnitID"].ToString(), out click))
+                    if (dr["PlantUnitName"].ToString().Equals(plantUnitName) && int.TryParse(dr["PlantUnitID"].ToString(), out plantUnitId))
                     {
                         // Asks the database again for the full properties rather than building
                         // them from this row.
-                        return GetPlantUnitProperties(click);
+                        return GetPlantUnitProperties(plantUnitId);
                     }
                 }
             }
