@@ -23,10 +23,10 @@ namespace Fenrario.Trinity.Server.Common.PlantModel
       var returnRow = DataUtil.GetFirstDataRowFromDataSet(PlantData.GetPlantMapInfo(userId, plantId));
       if (returnRow != null)
       {
-        int rowID = (int)returnRow["PlantMapID"];
+        int plantMapId = (int)returnRow["PlantMapID"];
         double latitudeTop = (double)(decimal)returnRow["LatitudeTop"];
         double longitudeLeft = (double)(decimal)returnRow["LongitudeLeft"];
-        double latidudeBottom = (double)(decimal)returnRow["LatitudeBottom"];
+        double latitudeBottom = (double)(decimal)returnRow["LatitudeBottom"];
         double longitudeRight = (double)(decimal)returnRow["LongitudeRight"];
         // A map saved without an image has null file columns: an empty Guid, as SavePlantMapInfo sends it.
         Guid imageFileGUID = returnRow["ImageFileGUID"] as Guid? ?? Guid.Empty;
@@ -37,7 +37,7 @@ namespace Fenrario.Trinity.Server.Common.PlantModel
         DateTime fileTimestamp = returnRow["ImageFileImported"] as DateTime? ?? DateTime.MinValue;
 
         FileDescriptor fileDescriptor = new FileDescriptor(imageFileGUID, fileName, fileTimestamp, fileSize);
-        result = new PlantMapInfo(rowID, plantId, latitudeTop, longitudeLeft, latidudeBottom, longitudeRight, fileDescriptor);
+        result = new PlantMapInfo(plantMapId, plantId, latitudeTop, longitudeLeft, latitudeBottom, longitudeRight, fileDescriptor);
       }
 
       return result;
