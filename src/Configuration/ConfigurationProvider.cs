@@ -120,16 +120,16 @@ namespace Fenrario.Trinity.Server.Common.Configuration
     
         protected static SystemLocation DoGetSystemLocationFromDataRow(DataRow dataRow)
         {
-            SystemLocation appDomain = null;
+            SystemLocation systemLocation = null;
 
             if (dataRow != null)
             {
                 int systemLocationId = (int)dataRow["SystemLocationID"];
-                string sytemLocationName = dataRow["SystemLocationName"].ToString();
-                appDomain = new SystemLocation(systemLocationId, sytemLocationName);
+                string systemLocationName = dataRow["SystemLocationName"].ToString();
+                systemLocation = new SystemLocation(systemLocationId, systemLocationName);
             }
 
-            return appDomain;
+            return systemLocation;
         }
     
         /// <summary>
@@ -142,7 +142,7 @@ namespace Fenrario.Trinity.Server.Common.Configuration
 
         protected static SystemEnvironment DoGetSystemEnvironmentFromDataRow(DataRow dataRow)
         {
-            SystemEnvironment appDomain = null;
+            SystemEnvironment systemEnvironment = null;
 
             if (dataRow != null)
             {
@@ -152,10 +152,10 @@ namespace Fenrario.Trinity.Server.Common.Configuration
                 // Each environment row costs one more database round trip to load its location; a
                 // list of N environments makes N extra calls. One saved without a location has none.
                 SystemLocation systemLocation = dataRow["SystemLocationId"] is int systemLocationId ? DoGetSystemLocation(systemLocationId) : null;
-                appDomain = new SystemEnvironment(systemEnvironmentId, systemEnvironmentName, description, systemLocation);
+                systemEnvironment = new SystemEnvironment(systemEnvironmentId, systemEnvironmentName, description, systemLocation);
             }
 
-            return appDomain;
+            return systemEnvironment;
         }
 
         /// <summary>

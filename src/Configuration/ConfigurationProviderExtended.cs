@@ -89,10 +89,10 @@ namespace Fenrario.Trinity.Server.Common.Configuration
             DataSet systemLocationDS = ConfigurationData.GetDefaultLocation();
             if (systemLocationDS != null)
             {
-                DataRow settingRow = DataUtil.GetFirstDataRowFromDataSet(systemLocationDS);
-                if (settingRow != null)
+                DataRow locationRow = DataUtil.GetFirstDataRowFromDataSet(systemLocationDS);
+                if (locationRow != null)
                 {
-                    location = ConfigurationProvider.DoGetSystemLocationFromDataRow(settingRow);
+                    location = ConfigurationProvider.DoGetSystemLocationFromDataRow(locationRow);
                 }
             }
 
@@ -110,15 +110,15 @@ namespace Fenrario.Trinity.Server.Common.Configuration
 
         private static List<SystemEnvironment> DoGetSystemEnvironments(int? systemLocationId = null)
         {
-            List<SystemEnvironment> environemnts = new List<SystemEnvironment>();
+            List<SystemEnvironment> environments = new List<SystemEnvironment>();
 
             foreach (DataRow row in DataUtil.GetFirstDataTableFromDataSet(ConfigurationData.GetSystemEnvironmentList(systemLocationId)).Rows)
             {
                 SystemEnvironment environment = DoGetSystemEnvironmentFromDataRow(row);
-                environemnts.Add(environment);
+                environments.Add(environment);
             }
 
-            return environemnts;
+            return environments;
         }
 
         private SystemEnvironment DoGetDefaultEnvironment()
@@ -205,17 +205,17 @@ namespace Fenrario.Trinity.Server.Common.Configuration
             return accessLevel;
         }
 
-        private static List<AccessLevel> DoGetAccessLevel()
+        private static List<AccessLevel> DoGetAccessLevels()
         {
-            List<AccessLevel> settingCategories = new List<AccessLevel>();
+            List<AccessLevel> accessLevels = new List<AccessLevel>();
 
             foreach (DataRow row in DataUtil.GetFirstDataTableFromDataSet(ConfigurationData.GetAccessLevelList()).Rows)
             {
-                AccessLevel SettingCategory = DoGetAccessLevelFromDataRow(row);
-                settingCategories.Add(SettingCategory);
+                AccessLevel accessLevel = DoGetAccessLevelFromDataRow(row);
+                accessLevels.Add(accessLevel);
             }
 
-            return settingCategories;
+            return accessLevels;
         }
 
         #endregion AccessLevel static methods
@@ -258,8 +258,8 @@ namespace Fenrario.Trinity.Server.Common.Configuration
 
             foreach (DataRow row in DataUtil.GetFirstDataTableFromDataSet(ConfigurationData.GetSettingCategoryList()).Rows)
             {
-                SettingCategory SettingCategory = DoGetSettingCategoryFromDataRow(row);
-                settingCategories.Add(SettingCategory);
+                SettingCategory settingCategory = DoGetSettingCategoryFromDataRow(row);
+                settingCategories.Add(settingCategory);
             }
 
             return settingCategories;
@@ -339,7 +339,7 @@ namespace Fenrario.Trinity.Server.Common.Configuration
 
         public IList<AccessLevel> GetAccessLevels()
         {
-            return DoGetAccessLevel();
+            return DoGetAccessLevels();
         }
 
         public IList<SettingCategory> GetSettingCategories()
