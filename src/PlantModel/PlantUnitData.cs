@@ -161,17 +161,16 @@ namespace Fenrario.Trinity.Server.Common.PlantModel
                 if (dt != null && dt.Rows != null && dt.Rows.Count > 0)
                 {
                     // Only the first row is used; any further rows for the same unit are ignored.
-                    var tmpAvailabilityAllocationListId = dt.Rows[0]["AvailabilityAllocationListID"];
+                    var availabilityAllocationListId = dt.Rows[0]["AvailabilityAllocationListID"];
                     // A unit whose type has no allocation list gives DBNull and ends here too.
-                    if (tmpAvailabilityAllocationListId != null && tmpAvailabilityAllocationListId != DBNull.Value)
+                    if (availabilityAllocationListId != null && availabilityAllocationListId != DBNull.Value)
                     {
-                        int intAvailabilityAllocationListd = Convert.ToInt32(tmpAvailabilityAllocationListId);
                         // Warnings are always left out and the software revision is never set by
                         // this caller.
                         var idsParameters = new[]
                                             {
                                                 new SqlParameter("@adminUserID", userID),
-                                                new SqlParameter("@availAbilityAllocationListID", intAvailabilityAllocationListd),
+                                                new SqlParameter("@availAbilityAllocationListID", Convert.ToInt32(availabilityAllocationListId)),
                                                 new SqlParameter("@includeWarnings", false),
                                                 new SqlParameter("@softwareRevisionID", null),
                                                 new SqlParameter("@plantUnitID", plantUnitID),
