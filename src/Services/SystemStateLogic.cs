@@ -8,12 +8,12 @@ namespace Fenrario.Trinity.Server.Common.Services
   {
     public static bool IsDataCollectorOperating()
     {
-      return GetAppState("DataCollectorService");
+      return IsAppOperating("DataCollectorService");
     }
 
     public static bool IsMonitoringServiceOperating()
     {
-      return GetAppState("TrinityServiceCenter.MonitoringService");
+      return IsAppOperating("TrinityServiceCenter.MonitoringService");
     }
 
     public static AppStateInfo GetAppStateInfo(string appName)
@@ -64,21 +64,21 @@ namespace Fenrario.Trinity.Server.Common.Services
             result.AppState = -1;
           }
 
-          DateTime keyTime;
-          if (DateTime.TryParse(dataRow["RowCreatedTime"].ToString(), out keyTime))
+          DateTime time;
+          if (DateTime.TryParse(dataRow["RowCreatedTime"].ToString(), out time))
           {
-            result.StateCreated = keyTime;
+            result.StateCreated = time;
           }
 
-          if (DateTime.TryParse(dataRow["RowUpdatedTime"].ToString(), out keyTime))
+          if (DateTime.TryParse(dataRow["RowUpdatedTime"].ToString(), out time))
           {
-            result.StateUpdated = keyTime;
+            result.StateUpdated = time;
           }
 
-          int keyInt;
-          if (int.TryParse(dataRow["SecondsSinceLastUpdate"].ToString(), out keyInt))
+          int seconds;
+          if (int.TryParse(dataRow["SecondsSinceLastUpdate"].ToString(), out seconds))
           {
-            result.SecondsSinceLastUpdate = keyInt;
+            result.SecondsSinceLastUpdate = seconds;
           }
 
           result.Comment = dataRow["Comment"].ToString();
@@ -88,7 +88,7 @@ namespace Fenrario.Trinity.Server.Common.Services
       return result;
     }
 
-    private static bool GetAppState(string appName)
+    private static bool IsAppOperating(string appName)
     {
       try
       {
