@@ -47,11 +47,11 @@ namespace Fenrario.Trinity.Server.Common.PlantModel
     {
       if (plantMapInfo != null)
       {
-        int? id = plantMapInfo.Id > 0 ? new int?(plantMapInfo.Id) : new int?();
+        int? id = plantMapInfo.Id > 0 ? plantMapInfo.Id : (int?)null;
 
         Guid? fileDescriptorGuid = null;
         if (plantMapInfo.FileDescriptor != null)
-          fileDescriptorGuid = plantMapInfo.FileDescriptor.Guid == Guid.Empty ? new Guid?() : new Guid?(plantMapInfo.FileDescriptor.Guid);
+          fileDescriptorGuid = plantMapInfo.FileDescriptor.Guid == Guid.Empty ? (Guid?)null : plantMapInfo.FileDescriptor.Guid;
 
         id = PlantData.InsertUpdatePlantMapInfo
         (
@@ -65,7 +65,7 @@ namespace Fenrario.Trinity.Server.Common.PlantModel
           fileDescriptorGuid
         );
 
-        plantMapInfo.Id = id.HasValue ? id.GetValueOrDefault() : plantMapInfo.Id;
+        plantMapInfo.Id = id ?? plantMapInfo.Id;
       }
 
       return plantMapInfo;
