@@ -29,7 +29,7 @@ namespace Fenrario.Trinity.Server.Common.Configuration
         /// Retrieves the Current App Domain using the current assembly to place in the References for the a session instance.
         /// </summary>
         /// <returns>Returns the Current App Domain.</returns>
-        public sealed override Fenrario.Trinity.Common.Configuration.AppDomain CurrentAppDomain
+        public sealed override AppDomain CurrentAppDomain
         {
             get
             {
@@ -222,10 +222,9 @@ namespace Fenrario.Trinity.Server.Common.Configuration
                 // Loading one configuration makes a call for the environment, a further one for
                 // its location, and one for the settings.
                 SystemEnvironment systemEnvironment = DoGetSystemEnvironment((int)dataRow["SystemEnvironmentId"]);
-                Dictionary<string, Setting> settings = null; // load this in the next call
                 // A null app domain passes a null id, so settings are fetched without an
                 // app-domain filter.
-                settings = DoGetSettings(configurationId, (appDomain==null?default(int?):appDomain.Id),onlyIncludePublic);
+                Dictionary<string, Setting> settings = DoGetSettings(configurationId, (appDomain==null?default(int?):appDomain.Id),onlyIncludePublic);
 
                 configurationInfo = new ConfigurationInfo(configurationId, configurationName, description, isActive, version, systemEnvironment, settings);
             }
