@@ -159,9 +159,7 @@ namespace Fenrario.Trinity.Server.Common.Configuration
                 new SqlParameter("@description", description),
                 new SqlParameter("@systemLocationID", systemLocationId)
             };
-            // The name is written out in full here instead of using SCHEMA_NAME_PREFIX. Keep it in
-            // step with the prefix if the schema changes.
-            DataSet dataSet = SqlDataAccess.Instance.StoredProcedureQuery("[cfg].[CreateUpdateSystemEnvironment]", parameters, DEFAULT_CONNECTION_KEY);
+            DataSet dataSet = SqlDataAccess.Instance.StoredProcedureQuery(SCHEMA_NAME_PREFIX + "[CreateUpdateSystemEnvironment]", parameters, DEFAULT_CONNECTION_KEY);
             int returnValue = -1;
             try
             {
@@ -224,9 +222,7 @@ namespace Fenrario.Trinity.Server.Common.Configuration
                 new SqlParameter("@isPublic", isPublic),
                 new SqlParameter("@description", description)
             };
-            // The name is written out in full here instead of using SCHEMA_NAME_PREFIX. Keep it in
-            // step with the prefix if the schema changes.
-            DataSet dataSet = SqlDataAccess.Instance.StoredProcedureQuery("[cfg].[CreateUpdateAppDomain]", parameters, DEFAULT_CONNECTION_KEY);
+            DataSet dataSet = SqlDataAccess.Instance.StoredProcedureQuery(SCHEMA_NAME_PREFIX + "[CreateUpdateAppDomain]", parameters, DEFAULT_CONNECTION_KEY);
             int returnValue = -1;
             try
             {
